@@ -84,7 +84,7 @@ namespace Forum {
             for (int a = 1; a <= posts.Length; a += pageSize) {
                 sb.AppendFormat("<a href=\"http://prohardver.hu/tema/{0}/hsz_{1}-{2}.html\">{1}-{2}</a>\n", thread, a, a + pageSize - 1);
             }
-            sb.Append((last < posts.Length) ? "<img src=\"/img/arr-next.gif\" alt=\"\">" : "<img src=\"/img/arr-next-gray.gif\" alt=\"\">");
+            sb.Append("<img src=\"/img/arr-next" + ((last < posts.Length) ? "" : "-gray") + ".gif\" alt=\"\">");
             sb.Append("\n</div></div>\n</body></html>\n");
 
             return sb.ToString();
