@@ -134,9 +134,8 @@ namespace PHLC {
 
             DT_start = new DateTime(start_year, start_month, start_day);
             DT_end = new DateTime(end_year, end_month, end_day);
-            // Date parts are concatenated without padding, so 2012-1-15 and 2012-11-5 both give
-            // "2012115" in the file name.
-            SW = new StreamWriter("results_" + thread_url.Substring(thread_url.LastIndexOf('/') + 1) + "_" + start_year + start_month + start_day + "-" + end_year + end_month + end_day + ".txt");
+            // Month and day are padded to two digits, so each date range gets a file name of its own.
+            SW = new StreamWriter("results_" + thread_url.Substring(thread_url.LastIndexOf('/') + 1) + "_" + start_year + start_month.ToString("00") + start_day.ToString("00") + "-" + end_year + end_month.ToString("00") + end_day.ToString("00") + ".txt");
         }
 
         /// <summary>
@@ -253,6 +252,7 @@ namespace PHLC {
                 if (nuText == -1) return; // Nincs több HSZ ezen az oldalon
                 // Link keresése
                 nuText = response.IndexOf("http://", nuText + 1);
+                if (nuText == -1) return; // Nincs több link ezen az oldalon
                 int nuTmpHead = response.LastIndexOf(text_head, nuText);
                 int nuEndPost = response.LastIndexOf(text_end, nuText);
                 int nuSign = response.LastIndexOf(text_sign, nuText);
@@ -288,6 +288,12 @@ namespace PHLC {
                     nuLink = response.LastIndexOf("<li class=\"time\">", nuText) + 17;
                     nuLink2 = response.IndexOf(' ', nuLink);                    
                     string reltime = response.Substring(nuLink, nuLink2 - nuLink);
+
+                    // Csak a megadott időszak hsz-einek linkjei kellenek
+                    if (DateTime.Parse(reltime) < DT_start || DateTime.Parse(reltime) > DT_end) {
+                        nuText += jump;
+                        continue;
+                    }
 
                     // The poster's name is taken from the tag link path between the prefix and
                     // ".html".

@@ -47,11 +47,13 @@ namespace PHLC {
             int tmp;
             bool error = false;
 
-            // error is never set, so the loop repeats until a line parses as an int; the final
-            // return is never reached.
+            // error is never set, so the loop repeats until a line parses as an int, or the
+            // program exits at the end of the input; the final return is never reached.
             while (!error) {
                 try {
-                    tmp = int.Parse(Console.ReadLine());                    
+                    string line = Console.ReadLine();
+                    if (line == null) Environment.Exit(1); // Elfogyott a bemenet
+                    tmp = int.Parse(line);                    
                     return tmp;
                 } catch (Exception) {
                     WriteColoredMessage("Megadott adat hibás! Ellenőrizd és próbáld meg újra!", ConsoleColor.Red);
@@ -66,7 +68,9 @@ namespace PHLC {
             string url;
 
             do {
-                url = Console.ReadLine().ToLower();
+                url = Console.ReadLine();
+                if (url == null) Environment.Exit(1); // Elfogyott a bemenet
+                url = url.ToLower();
 
                 // The pattern is unanchored, so any line containing this path passes; the dots
                 // also match any character.
@@ -77,7 +81,7 @@ namespace PHLC {
                     // a double slash.
                     if (url.Substring(length - 1, 1) == "/") url = url.Substring(0, url.Length-1);
 
-                    if (url.Substring(0, 7) != "http://") url = "http://" + url;
+                    if (!Regex.IsMatch(url, "^https?://")) url = "http://" + url;
 
                     again = true;
                 } else {

@@ -89,7 +89,7 @@ namespace PHLC.Tests {
         [Fact]
         public void CollectsThePostLinksOfThePagesInTheRange() {
             WriteThread("harom");
-            string output = Collect("harom", "2024 2 1 2024 2 29", "results_harom_202421-2024229.txt", out string text);
+            string output = Collect("harom", "2024 2 1 2024 2 29", "results_harom_20240201-20240229.txt", out string text);
 
             Assert.Contains("\tTéma: http://prohardver.hu/tema/harom\n\tKezdési dátum: 2024-2-1\n\tUtolsó dátum: 2024-2-29\n", text.Replace("\r", ""));
             Assert.Equal(Rows(2), ResultRows(text));
@@ -100,15 +100,20 @@ namespace PHLC.Tests {
         [Fact]
         public void StopsAtTheLastPage() {
             WriteThread("harom");
-            string output = Collect("harom", "2024 3 1 2024 12 31", "results_harom_202431-20241231.txt", out string text);
+            string output = Collect("harom", "2024 3 1 2024 12 31", "results_harom_20240301-20241231.txt", out string text);
 
             Assert.Equal(Rows(3), ResultRows(text));
             Assert.DoesNotContain(failed, output);
         }
 
         [Fact]
+        public void ChkPageEndsWhereNoFurtherLinkFollows() {
+            new Collector().ChkPage("<p class=\"mgt0\">Nincs link.</p>\n</div>\n  </div>\n\n<div id=\"navi_btm\" class=\"pnavi fnavi\"><div class=\"inr flc\"><a href=\"/tema/minta/hsz_1-200.html\">1-200</a></div></div>");
+        }
+
+        [Fact]
         public void ReportsAThreadThatIsNotThere() {
-            string output = Collect("nincs", "2024 1 1 2024 1 31", "results_nincs_202411-2024131.txt", out string text);
+            string output = Collect("nincs", "2024 1 1 2024 1 31", "results_nincs_20240101-20240131.txt", out string text);
 
             Assert.Contains(failed, output);
             Assert.Empty(ResultRows(text));

@@ -35,6 +35,9 @@ namespace PHLC.Tests {
 
             TestConsole.Run("http://prohardver.hu/tema/minta\n", () => url = StringIO.ReadThreadUrl());
             Assert.Equal("http://prohardver.hu/tema/minta", url);
+
+            TestConsole.Run("https://prohardver.hu/tema/minta\n", () => url = StringIO.ReadThreadUrl());
+            Assert.Equal("https://prohardver.hu/tema/minta", url);
         }
 
         [Fact]
