@@ -290,7 +290,8 @@ namespace PHLC {
                     string reltime = response.Substring(nuLink, nuLink2 - nuLink);
 
                     // Csak a megadott időszak hsz-einek linkjei kellenek
-                    if (DateTime.Parse(reltime) < DT_start || DateTime.Parse(reltime) > DT_end) {
+                    DateTime posttime = DateTime.Parse(reltime);
+                    if (posttime < DT_start || posttime > DT_end) {
                         nuText += jump;
                         continue;
                     }
