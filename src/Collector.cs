@@ -45,7 +45,7 @@ namespace PHLC {
         /// can be refreshed during output.
         /// </summary>
         public void ShowHead() {
-            int oRight = Console.CursorLeft;
+            int oLeft = Console.CursorLeft;
             int oTop = Console.CursorTop;
             
             Console.ForegroundColor = ConsoleColor.White;
@@ -75,7 +75,7 @@ namespace PHLC {
             StringIO.WriteInPos(loadgui.LoadChar().ToString(), 78, 0, ConsoleColor.Yellow);
             StringIO.WriteInPos(loadgui2.LoadChar().ToString(), 79, 0, ConsoleColor.Green);
 
-            Console.SetCursorPosition(oRight, oTop);
+            Console.SetCursorPosition(oLeft, oTop);
         }
 
         public void cClear() {
@@ -244,7 +244,7 @@ namespace PHLC {
             int limit = response.LastIndexOf(forum_end);
 
             int nuText = response.IndexOf(text_head);
-            int postEnd = nuText;
+            int linkEnd = nuText;
             int nuLink;
             int jump = 0;
 
@@ -265,8 +265,8 @@ namespace PHLC {
 
                 // A link ends at the first space or double quote; if either is missing IndexOf
                 // gives -1 and that smaller value is chosen.
-                postEnd = (spaceLink1 < spaceLink2) ? spaceLink1 : spaceLink2;
-                jump = postEnd - nuText;
+                linkEnd = (spaceLink1 < spaceLink2) ? spaceLink1 : spaceLink2;
+                jump = linkEnd - nuText;
 
                 // Itt ellenőrizzük a linkek helyzetét
                 if (nuText > limit) {

@@ -8,7 +8,7 @@ namespace PHLC {
         /// anywhere without moving the main output position.
         /// </summary>
         public static void WriteInPos(string str, int posX, int posY, ConsoleColor Color = ConsoleColor.Gray) {
-            int oRight = Console.CursorLeft;
+            int oLeft = Console.CursorLeft;
             int oTop = Console.CursorTop;
             ConsoleColor oColor = Console.ForegroundColor;
             
@@ -17,7 +17,7 @@ namespace PHLC {
             Console.Write(str);
             Console.ForegroundColor = oColor;
 
-            Console.SetCursorPosition(oRight, oTop);
+            Console.SetCursorPosition(oLeft, oTop);
         }
 
         public static int CountContains(string str, string contains) {
