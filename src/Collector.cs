@@ -85,7 +85,6 @@ namespace PHLC {
         }
 
         public void init() {
-            StringIO SIO = new StringIO();
             Date DATE = new Date();
            
             // Adatok bekérése...

@@ -1,5 +1,4 @@
 using System;
-using PHLC;
 
 namespace PHLC {
     class Program {

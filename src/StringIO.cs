@@ -44,7 +44,6 @@ namespace PHLC {
         }
 
         public static int ReadInteger() {
-            int tmp;
             bool error = false;
 
             // error is never set, so the loop repeats until a line parses as an int, or the
@@ -53,8 +52,7 @@ namespace PHLC {
                 try {
                     string line = Console.ReadLine();
                     if (line == null) Environment.Exit(1); // Elfogyott a bemenet
-                    tmp = int.Parse(line);                    
-                    return tmp;
+                    return int.Parse(line);
                 } catch (Exception) {
                     WriteColoredMessage("Megadott adat hibás! Ellenőrizd és próbáld meg újra!", ConsoleColor.Red);
                 }
