@@ -12,7 +12,7 @@ namespace PHLC {
         /// </summary>
         public void Next() {
             cur_char++;
-            cur_char %= 4;
+            cur_char %= loadChars.Length;
         }
     }
 }
