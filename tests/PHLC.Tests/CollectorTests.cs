@@ -107,6 +107,14 @@ namespace PHLC.Tests {
         }
 
         [Fact]
+        public void LeavesOutThePostsOfAPageOutsideTheDates() {
+            WriteThread("harom");
+            Collect("harom", "2024 1 2 2024 1 5", "results_harom_20240102-20240105.txt", out string text);
+
+            Assert.Equal(Rows(1).Skip(2), ResultRows(text));
+        }
+
+        [Fact]
         public void ChkPageEndsWhereNoFurtherLinkFollows() {
             new Collector().ChkPage("<p class=\"mgt0\">Nincs link.</p>\n</div>\n  </div>\n\n<div id=\"navi_btm\" class=\"pnavi fnavi\"><div class=\"inr flc\"><a href=\"/tema/minta/hsz_1-200.html\">1-200</a></div></div>");
         }
